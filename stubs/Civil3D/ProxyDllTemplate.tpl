@@ -1,0 +1,17 @@
+// Stands in for Civil 3D's ProxyDllTemplate.tpl: the source a subassembly fills in and compiles to its proxy.
+using System;
+
+namespace Autodesk.SubassemblyComposer.CivilRuntime
+{
+    public class %SubassemblyClassName_Proxy%
+    {
+        static void Write(string method)
+        {
+            Console.WriteLine(method + " %SubassemblyClassName_Proxy% %XamlFileName_Proxy% %Version_Proxy%");
+        }
+        public void Draw() { Write("Draw"); }
+        public void GetLogicalNames() { Write("GetLogicalNames"); }
+        public void GetInputParameters() { Write("GetInputParameters"); }
+        public void GetOutputParameters() { Write("GetOutputParameters"); }
+    }
+}
