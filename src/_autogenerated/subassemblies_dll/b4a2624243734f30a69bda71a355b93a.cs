@@ -35,10 +35,7 @@ namespace Subassembly
                     outputProxySource = outputProxySource.Replace("%SubassemblyClassName_Proxy%", "Bahntrasse_mehrgleisig_links_V2023");
                     outputProxySource = outputProxySource.Replace("%XamlFileName_Proxy%", "b4a2624243734f30a69bda71a355b93a");
                     outputProxySource = outputProxySource.Replace("%Version_Proxy%", "13.4.214.0");
-                    string assemblyFileName1 = "System.Windows.Forms.dll";
-                    string assemblyFileName2 = "Microsoft.CSharp.dll";
-                    string assemblyFileName3 = "System.dll";
-                    string[] assembliesReferenced = new string[] { assemblyFileName1, assemblyFileName2, assemblyFileName3 };
+                    string[] assembliesReferenced = new string[] { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
                     if (System.IO.File.Exists(proxyFile))
                         System.IO.File.Delete(proxyFile);
                     CompileCodes(outputProxySource, assembliesReferenced, proxyFile);
